@@ -476,20 +476,20 @@ namespace 血氧濃度計藍牙連線程式_2
                 await aboutConnectionIssue.ShowAsync();
             }
             
-            // A successful write after a lost state re-enables the controls, so the user can
-            // reconnect or save.
+            // A successful write after a lost state locks the controls again, as on connect,
+            // since notifications flow once more.
             if (status == GattCommunicationStatus.Success)
             {
                 if (!deviceConnectionState)
                 {
                     deviceConnectionState = true;
-                    BtnConnect.IsEnabled = true;
-                    BluetoothButton.IsEnabled = true;
-                    Button_Switch.IsEnabled = true;
-                    Button_Picker.IsEnabled = true;
-                    ComboBox_Device_Model.IsEnabled = true;
-                    ComboBox_Time_Source.IsEnabled = true;
-                    ComboBox_Save_Cycle.IsEnabled = true;
+                    BtnConnect.IsEnabled = false;
+                    BluetoothButton.IsEnabled = false;
+                    Button_Switch.IsEnabled = false;
+                    Button_Picker.IsEnabled = false;
+                    ComboBox_Device_Model.IsEnabled = false;
+                    ComboBox_Time_Source.IsEnabled = false;
+                    ComboBox_Save_Cycle.IsEnabled = false;
                     Log_List("裝置現在可以訪問");
                 }
             }
@@ -709,8 +709,8 @@ namespace 血氧濃度計藍牙連線程式_2
                     if (time_source)
                     {
                         // The device sends a two-digit year, so "20" is prefixed as text. Example:
-                        // 0x18 → 24 → "2024". Values below 10 give a single digit, as in "205".
-                        TextBox_Year.Text = "20" + year_data;
+                        // 0x18 → 24 → "2024", and 0x05 → 5 → "2005".
+                        TextBox_Year.Text = "20" + year_data.ToString("00");
                         TextBox_Month.Text = month_data.ToString();
                         TextBox_Day.Text = day_data.ToString();
                         TextBox_Hour.Text = hour_data.ToString("00");
@@ -719,7 +719,7 @@ namespace 血氧濃度計藍牙連線程式_2
 
                         // Month and day go into the CSV without zero padding (for example
                         // 2024/3/7), unlike the PC-time branch, which uses yyyy/MM/dd.
-                        date_str = "20" + year_data + "/" + month_data + "/" + day_data;
+                        date_str = "20" + year_data.ToString("00") + "/" + month_data + "/" + day_data;
                         time_str = hour_data.ToString("00") + ":" + mintue_data.ToString("00") + ":" + second_data.ToString("00");
                     }
                     else
@@ -1135,7 +1135,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 {
                     // The date uses the same "20" + two-digit-year rule as live device time, with
                     // month and day not padded.
-                    date_str = "20" + year_data + "/" + month_data + "/" + day_data;
+                    date_str = "20" + year_data.ToString("00") + "/" + month_data + "/" + day_data;
                     time_str = hour_data.ToString("00") + ":" + mintue_data.ToString("00") + ":" + second_data.ToString("00");
 
                     
@@ -1390,9 +1390,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 Heart_Rata_SP.Visibility = Visibility.Visible;
                 SpO2_Alarm_SP.Visibility = Visibility.Visible;
                 HR_Alarm_SP.Visibility = Visibility.Visible;
-                // This fallback path sets live mode but leaves SaveButton hidden, unlike the first
-                // branch.
-                SaveButton.Visibility = Visibility.Collapsed;
+                SaveButton.Visibility = Visibility.Visible;
                 if (!device_model)
                 {
                     ACT_SP.Visibility = Visibility.Visible;
