@@ -322,6 +322,11 @@ namespace 血氧濃度計藍牙連線程式_2
         {
             try
             {
+                // A reconnect after a failed ping first stops the old ping timer and releases the
+                // old service, so that one timer and one ValueChanged handler stay.
+                dispatcherTimer?.Stop();
+                dispatcherTimer = null;
+                RMservice?.Dispose();
                 RMservice = await GattDeviceService.FromIdAsync(device.Id);
 
                 if (RMservice != null)
@@ -1444,6 +1449,9 @@ namespace 血氧濃度計藍牙連線程式_2
             savePicker.SuggestedFileName = nowStr;
 
             file = await savePicker.PickSaveFileAsync();
+            // file has just been replaced, so the old name goes until the new file is ready;
+            // a cancelled pick leaves file null and the box empty.
+            TextBox_File.Text = "";
 
             if (file != null)
             {
@@ -1451,8 +1459,8 @@ namespace 血氧濃度計藍牙連線程式_2
                 // we finish making changes and call CompleteUpdatesAsync.
                 CachedFileManager.DeferUpdates(file);
 
-                // Writing the file name as the initial content is a placeholder. It is overwritten
-                // from position 0 by the header below.
+                // Writing the file name as the initial content is a placeholder. It is cut off and
+                // replaced by the header below.
                 await FileIO.WriteTextAsync(file, file.Name);
 
                 // Let Windows know that we're finished changing the file so
@@ -1469,6 +1477,7 @@ namespace 血氧濃度計藍牙連線程式_2
 
 
                     IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.ReadWrite);
+                    stream.Size = 0;
                     IOutputStream output = stream.GetOutputStreamAt(0);
                     // The header depends on the mode and model at the moment the file is created.
                     // Changing either afterwards makes the final save write a different header,
@@ -1635,9 +1644,10 @@ namespace 血氧濃度計藍牙連線程式_2
                     RMreader = null;
                     RMservice?.Dispose();
                     RMservice = null;
-                    // The file is rewritten from position 0 without truncating. If the file was
-                    // longer before, its tail stays after the new content.
+                    // The file is emptied and rewritten from position 0, so nothing of a longer
+                    // earlier content stays after the new content.
                     IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.ReadWrite);
+                    stream.Size = 0;
                     IOutputStream output = stream.GetOutputStreamAt(0);
                     using (var dataWriter = new DataWriter(output))
                     {
@@ -1649,7 +1659,7 @@ namespace 血氧濃度計藍牙連線程式_2
                                 {
                                     dataWriter.WriteBytes(new Byte[] { 0xEF, 0xBB, 0xBF });
                                     // The header is written together with the first row. With an
-                                    // empty dataList nothing is written at all, but Save_File only
+                                    // empty dataList the file is left empty, but Save_File only
                                     // calls this when rows exist.
                                     dataWriter.WriteString("日期,時間,血氧濃度,心率,ACT,血氧濃度過低,心率過高,心率過低" + "\n" + dataList[i]);
                                 }
@@ -1735,6 +1745,7 @@ namespace 血氧濃度計藍牙連線程式_2
                     RMservice = null;
                     isSaved = true;
                     IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.ReadWrite);
+                    stream.Size = 0;
                     IOutputStream output = stream.GetOutputStreamAt(0);
                     using (var dataWriter = new DataWriter(output))
                     {
