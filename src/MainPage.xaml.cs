@@ -57,7 +57,7 @@ namespace 血氧濃度計藍牙連線程式_2
         bool isSaved;
 
         // 檢查模式
-        bool worng_model;
+        bool wrong_model;
 
         // 儲存檔案
         StorageFile file;
@@ -68,7 +68,7 @@ namespace 血氧濃度計藍牙連線程式_2
         // 電腦時間
         DateTime DateTime_PC;
 
-        byte year_data = 0, month_data = 0, day_data = 0, hour_data = 0, mintue_data = 0, second_data = 0;
+        byte year_data = 0, month_data = 0, day_data = 0, hour_data = 0, minute_data = 0, second_data = 0;
         string date_str, time_str;
 
         ushort spo2_data = 0, hr_data = 0;
@@ -215,7 +215,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Visible;
                 Date_Time_SP.Visibility = Visibility.Visible;
                 SpO2_SP.Visibility = Visibility.Visible;
-                Heart_Rata_SP.Visibility = Visibility.Visible;
+                Heart_Rate_SP.Visibility = Visibility.Visible;
                 SpO2_Alarm_SP.Visibility = Visibility.Visible;
                 HR_Alarm_SP.Visibility = Visibility.Visible;
                 SaveButton.Visibility = Visibility.Visible;
@@ -230,7 +230,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Collapsed;
                 Date_Time_SP.Visibility = Visibility.Collapsed;
                 SpO2_SP.Visibility = Visibility.Collapsed;
-                Heart_Rata_SP.Visibility = Visibility.Collapsed;
+                Heart_Rate_SP.Visibility = Visibility.Collapsed;
                 SpO2_Alarm_SP.Visibility = Visibility.Collapsed;
                 HR_Alarm_SP.Visibility = Visibility.Collapsed;
                 SaveButton.Visibility = Visibility.Collapsed;
@@ -245,7 +245,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Visible;
                 Date_Time_SP.Visibility = Visibility.Visible;
                 SpO2_SP.Visibility = Visibility.Visible;
-                Heart_Rata_SP.Visibility = Visibility.Visible;
+                Heart_Rate_SP.Visibility = Visibility.Visible;
                 SpO2_Alarm_SP.Visibility = Visibility.Visible;
                 HR_Alarm_SP.Visibility = Visibility.Visible;
                 SaveButton.Visibility = Visibility.Visible;
@@ -641,17 +641,17 @@ namespace 血氧濃度計藍牙連線程式_2
                 // 檢查模式
                 if (act_data == 0x0A && device_model == false)
                 {
-                    worng_model = true;
+                    wrong_model = true;
                     Measure_UI_Update();
                 }
                 else if (act_data <= 0x06 && device_model == true)
                 {
-                    worng_model = true;
+                    wrong_model = true;
                     Measure_UI_Update();
                 }
                 else
                 {
-                    worng_model = false;
+                    wrong_model = false;
                     // 顯示時間
                     if (time_source)
                     {
@@ -661,7 +661,7 @@ namespace 血氧濃度計藍牙連線程式_2
                         month_data = byte.Parse(str[2], System.Globalization.NumberStyles.HexNumber);
                         day_data = byte.Parse(str[3], System.Globalization.NumberStyles.HexNumber);
                         hour_data = byte.Parse(str[4], System.Globalization.NumberStyles.HexNumber);
-                        mintue_data = byte.Parse(str[5], System.Globalization.NumberStyles.HexNumber);
+                        minute_data = byte.Parse(str[5], System.Globalization.NumberStyles.HexNumber);
                         second_data = byte.Parse(str[6], System.Globalization.NumberStyles.HexNumber);
                     }
                     else
@@ -699,7 +699,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 // The error counter tracks consecutive bad frames, so one good frame resets it.
                 measure_error_count = 0;
                 
-                if (worng_model)
+                if (wrong_model)
                 {
                     // Set_Default clears the connection, data and file name before the warning is
                     // shown, so a wrong model ends the session.
@@ -719,13 +719,13 @@ namespace 血氧濃度計藍牙連線程式_2
                         TextBox_Month.Text = month_data.ToString();
                         TextBox_Day.Text = day_data.ToString();
                         TextBox_Hour.Text = hour_data.ToString("00");
-                        TextBox_Minute.Text = mintue_data.ToString("00");
+                        TextBox_Minute.Text = minute_data.ToString("00");
                         TextBox_Second.Text = second_data.ToString("00");
 
                         // Month and day go into the CSV without zero padding (for example
                         // 2024/3/7), unlike the PC-time branch, which uses yyyy/MM/dd.
                         date_str = "20" + year_data.ToString("00") + "/" + month_data + "/" + day_data;
-                        time_str = hour_data.ToString("00") + ":" + mintue_data.ToString("00") + ":" + second_data.ToString("00");
+                        time_str = hour_data.ToString("00") + ":" + minute_data.ToString("00") + ":" + second_data.ToString("00");
                     }
                     else
                     {
@@ -1028,14 +1028,14 @@ namespace 血氧濃度計藍牙連線程式_2
                     if (check == false)
                     {
                         isCorrect = false;
-                        Memory_UI_Udate();
+                        Memory_UI_Update();
                     }
                 }
             }
             catch
             {
                 isCorrect = false;
-                Memory_UI_Udate();
+                Memory_UI_Update();
             }
 
         }
@@ -1071,24 +1071,24 @@ namespace 血氧濃度計藍牙連線程式_2
                 // 檢查模式
                 if (act_data == 0x0A && device_model == false)
                 {
-                    worng_model = true;
-                    Memory_UI_Udate();
+                    wrong_model = true;
+                    Memory_UI_Update();
                 }
                 else if (act_data <= 0x06 && device_model == true)
                 {
-                    worng_model = true;
-                    Memory_UI_Udate();
+                    wrong_model = true;
+                    Memory_UI_Update();
                 }
                 else
                 {
-                    worng_model = false;
+                    wrong_model = false;
                     // 顯示時間
                         
                     year_data = byte.Parse(str[1], System.Globalization.NumberStyles.HexNumber);
                     month_data = byte.Parse(str[2], System.Globalization.NumberStyles.HexNumber);
                     day_data = byte.Parse(str[3], System.Globalization.NumberStyles.HexNumber);
                     hour_data = byte.Parse(str[4], System.Globalization.NumberStyles.HexNumber);
-                    mintue_data = byte.Parse(str[5], System.Globalization.NumberStyles.HexNumber);
+                    minute_data = byte.Parse(str[5], System.Globalization.NumberStyles.HexNumber);
                     second_data = byte.Parse(str[6], System.Globalization.NumberStyles.HexNumber);
 
                     spo2_data = ushort.Parse(str[7], System.Globalization.NumberStyles.HexNumber);
@@ -1107,13 +1107,13 @@ namespace 血氧濃度計藍牙連線程式_2
 
 
                     Memory_NO = _No_H * 32 + _No_L;
-                    Memory_UI_Udate();
+                    Memory_UI_Update();
                 }
             }
             else
             {
                 isCorrect = false;
-                Memory_UI_Udate();
+                Memory_UI_Update();
             }
         }
 
@@ -1121,7 +1121,7 @@ namespace 血氧濃度計藍牙連線程式_2
         /// Builds the CSV row for a stored record. Stored rows have no alarm columns, and time
         /// always comes from the device.
         /// </summary>
-        private async void Memory_UI_Udate()
+        private async void Memory_UI_Update()
         {
             ShowButtonGreen();
             StringBuilder ProcessDatastr = new StringBuilder();
@@ -1130,7 +1130,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 memory_error_count = 0;
                 
 
-                if (worng_model)
+                if (wrong_model)
                 {
                     Set_Default();
                     MessageDialog aboutConnectionIssue = new MessageDialog("選擇的裝置型號不正確，請選擇另一個。", "警告");
@@ -1141,7 +1141,7 @@ namespace 血氧濃度計藍牙連線程式_2
                     // The date uses the same "20" + two-digit-year rule as live device time, with
                     // month and day not padded.
                     date_str = "20" + year_data.ToString("00") + "/" + month_data + "/" + day_data;
-                    time_str = hour_data.ToString("00") + ":" + mintue_data.ToString("00") + ":" + second_data.ToString("00");
+                    time_str = hour_data.ToString("00") + ":" + minute_data.ToString("00") + ":" + second_data.ToString("00");
 
                     
                     if (!device_model)
@@ -1357,7 +1357,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Visible;
                 Date_Time_SP.Visibility = Visibility.Visible;
                 SpO2_SP.Visibility = Visibility.Visible;
-                Heart_Rata_SP.Visibility = Visibility.Visible;
+                Heart_Rate_SP.Visibility = Visibility.Visible;
                 SpO2_Alarm_SP.Visibility = Visibility.Visible;
                 HR_Alarm_SP.Visibility = Visibility.Visible;
                 SaveButton.Visibility = Visibility.Visible;
@@ -1378,7 +1378,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Collapsed;
                 Date_Time_SP.Visibility = Visibility.Collapsed;
                 SpO2_SP.Visibility = Visibility.Collapsed;
-                Heart_Rata_SP.Visibility = Visibility.Collapsed;
+                Heart_Rate_SP.Visibility = Visibility.Collapsed;
                 SpO2_Alarm_SP.Visibility = Visibility.Collapsed;
                 HR_Alarm_SP.Visibility = Visibility.Collapsed;
                 SaveButton.Visibility = Visibility.Collapsed;
@@ -1392,7 +1392,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 ComboBox_Save_Cycle.Visibility = Visibility.Visible;
                 Date_Time_SP.Visibility = Visibility.Visible;
                 SpO2_SP.Visibility = Visibility.Visible;
-                Heart_Rata_SP.Visibility = Visibility.Visible;
+                Heart_Rate_SP.Visibility = Visibility.Visible;
                 SpO2_Alarm_SP.Visibility = Visibility.Visible;
                 HR_Alarm_SP.Visibility = Visibility.Visible;
                 SaveButton.Visibility = Visibility.Visible;
@@ -1921,7 +1921,7 @@ namespace 血氧濃度計藍牙連線程式_2
 
             isSaved = false;
 
-            worng_model = false;
+            wrong_model = false;
 
             cycle_count = 0;
 
