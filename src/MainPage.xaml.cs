@@ -771,22 +771,22 @@ namespace 血氧濃度計藍牙連線程式_2
                                 TextBox_Pulse_Rate.Text = hr_data + " BPM";
 
                                 string spo2_status = "";
-                                string hr_status = "";
-                                string ACT_status = "";
+                                string hr_high_status = "";
+                                string hr_low_status = "";
                                 if (!device_model)
                                 {
                                     TextBox_ACT.Text = act_data.ToString();
                                     // Row layout for SA300: date, time, SpO2, pulse, ACT, then
                                     // three flag columns that match the header "low SpO2, high
                                     // pulse, low pulse". With no alarm all three flags are empty.
-                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_status).Append(",").Append(hr_status).Append(",").Append(ACT_status);
+                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_status).Append(",").Append(hr_high_status).Append(",").Append(hr_low_status);
                                     Measurement_Data_List(ProcessDatastr.ToString());
                                 }
                                 else
                                 {
                                     // SA310 rows leave out the ACT column, matching the SA310
                                     // header written in File_Create_PickerAsync.
-                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_status).Append(",").Append(hr_status).Append(",").Append(ACT_status);
+                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_status).Append(",").Append(hr_high_status).Append(",").Append(hr_low_status);
                                     Measurement_Data_List(ProcessDatastr.ToString());
                                 }
                             }
@@ -801,17 +801,17 @@ namespace 血氧濃度計藍牙連線程式_2
                             TextBox_SPO2.Text = spo2_data + " %";
                             TextBox_Pulse_Rate.Text = hr_data + " BPM";
                             string spo2_flag_1 = "V";
-                            string hr_flag_1 = "";
-                            string ACT_flag_1 = "";
+                            string hr_high_flag_1 = "";
+                            string hr_low_flag_1 = "";
                             if (!device_model)
                             {
                                 TextBox_ACT.Text = act_data.ToString();
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_1).Append(",").Append(hr_flag_1).Append(",").Append(ACT_flag_1);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_1).Append(",").Append(hr_high_flag_1).Append(",").Append(hr_low_flag_1);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             else
                             {
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_1).Append(",").Append(hr_flag_1).Append(",").Append(ACT_flag_1);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_1).Append(",").Append(hr_high_flag_1).Append(",").Append(hr_low_flag_1);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             
@@ -825,17 +825,17 @@ namespace 血氧濃度計藍牙連線程式_2
                             TextBox_SPO2.Text = spo2_data + " %";
                             TextBox_Pulse_Rate.Text = hr_data + " BPM";
                             string spo2_flag_2 = "";
-                            string hr_flag_2 = "V";
-                            string ACT_flag_2 = "";
+                            string hr_high_flag_2 = "V";
+                            string hr_low_flag_2 = "";
                             if (!device_model)
                             {
                                 TextBox_ACT.Text = act_data.ToString();
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_2).Append(",").Append(hr_flag_2).Append(",").Append(ACT_flag_2);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_2).Append(",").Append(hr_high_flag_2).Append(",").Append(hr_low_flag_2);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             else
                             {
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_2).Append(",").Append(hr_flag_2).Append(",").Append(ACT_flag_2);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_2).Append(",").Append(hr_high_flag_2).Append(",").Append(hr_low_flag_2);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             
@@ -849,17 +849,17 @@ namespace 血氧濃度計藍牙連線程式_2
                             TextBox_SPO2.Text = spo2_data + " %";
                             TextBox_Pulse_Rate.Text = hr_data + " BPM";
                             string spo2_flag_3 = "V";
-                            string hr_flag_3 = "V";
-                            string ACT_flag_3 = "";
+                            string hr_high_flag_3 = "V";
+                            string hr_low_flag_3 = "";
                             if (!device_model)
                             {
                                 TextBox_ACT.Text = act_data.ToString();
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_3).Append(",").Append(hr_flag_3).Append(",").Append(ACT_flag_3);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_3).Append(",").Append(hr_high_flag_3).Append(",").Append(hr_low_flag_3);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             else
                             {
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_3).Append(",").Append(hr_flag_3).Append(",").Append(ACT_flag_3);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_3).Append(",").Append(hr_high_flag_3).Append(",").Append(hr_low_flag_3);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             
@@ -873,17 +873,17 @@ namespace 血氧濃度計藍牙連線程式_2
                             TextBox_SPO2.Text = spo2_data + " %";
                             TextBox_Pulse_Rate.Text = hr_data + " BPM";
                             string spo2_flag_4 = "";
-                            string hr_flag_4 = "";
-                            string ACT_flag_4 = "V";
+                            string hr_high_flag_4 = "";
+                            string hr_low_flag_4 = "V";
                             if (!device_model)
                             {
                                 TextBox_ACT.Text = act_data.ToString();
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_4).Append(",").Append(hr_flag_4).Append(",").Append(ACT_flag_4);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_4).Append(",").Append(hr_high_flag_4).Append(",").Append(hr_low_flag_4);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             else
                             {
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_4).Append(",").Append(hr_flag_4).Append(",").Append(ACT_flag_4);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_4).Append(",").Append(hr_high_flag_4).Append(",").Append(hr_low_flag_4);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             
@@ -897,17 +897,17 @@ namespace 血氧濃度計藍牙連線程式_2
                             TextBox_SPO2.Text = spo2_data + " %";
                             TextBox_Pulse_Rate.Text = hr_data + " BPM";
                             string spo2_flag_5 = "V";
-                            string hr_flag_5 = "";
-                            string ACT_flag_5 = "V";
+                            string hr_high_flag_5 = "";
+                            string hr_low_flag_5 = "V";
                             if (!device_model)
                             {
                                 TextBox_ACT.Text = act_data.ToString();
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_5).Append(",").Append(hr_flag_5).Append(",").Append(ACT_flag_5);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_flag_5).Append(",").Append(hr_high_flag_5).Append(",").Append(hr_low_flag_5);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             else
                             {
-                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_5).Append(",").Append(hr_flag_5).Append(",").Append(ACT_flag_5);
+                                ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_flag_5).Append(",").Append(hr_high_flag_5).Append(",").Append(hr_low_flag_5);
                                 Measurement_Data_List(ProcessDatastr.ToString());
                             }
                             
@@ -938,17 +938,17 @@ namespace 血氧濃度計藍牙連線程式_2
                                 TextBox_Pulse_Rate.Text = hr_data + " BPM";
 
                                 string spo2_status = "";
-                                string hr_status = "";
-                                string ACT_status = "";
+                                string hr_high_status = "";
+                                string hr_low_status = "";
                                 if (!device_model)
                                 {
                                     TextBox_ACT.Text = act_data.ToString();
-                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_status).Append(",").Append(hr_status).Append(",").Append(ACT_status);
+                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(act_data).Append(",").Append(spo2_status).Append(",").Append(hr_high_status).Append(",").Append(hr_low_status);
                                     Measurement_Data_List(ProcessDatastr.ToString());
                                 }
                                 else
                                 {
-                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_status).Append(",").Append(hr_status).Append(",").Append(ACT_status);
+                                    ProcessDatastr.Append(date_str).Append(",").Append(time_str).Append(",").Append(spo2_data).Append(",").Append(hr_data).Append(",").Append(spo2_status).Append(",").Append(hr_high_status).Append(",").Append(hr_low_status);
                                     Measurement_Data_List(ProcessDatastr.ToString());
                                 }
                             }
