@@ -104,7 +104,7 @@ namespace 血氧濃度計藍牙連線程式_2
         // 儲存別的硬體呼叫這個程式的服務的特徵
         Guid RMMeasurement = new Guid("0000F682-0000-1000-8000-00805F9B34FB");
 
-        // 索引中的特徵ㄖ
+        // 索引中的特徵
         private const int CHARACTERISTIC_INDEX = 0;
 
         // 特性通知類型
@@ -372,7 +372,7 @@ namespace 血氧濃度計藍牙連線程式_2
                 {
                     // Writing Notify to the client configuration descriptor subscribes to value
                     // changes; readings arrive only through notifications.
-                    status = await RMreader.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                    status = await RMreader.WriteClientCharacteristicConfigurationDescriptorAsync(CHARACTERISTIC_NOTIFICATION_TYPE);
 
                 }
                 catch (Exception ex)
@@ -462,7 +462,7 @@ namespace 血氧濃度計藍牙連線程式_2
 
                 // RMreader being null after a reset makes this throw, which the catch treats as a
                 // lost link.
-                status = await RMreader.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                status = await RMreader.WriteClientCharacteristicConfigurationDescriptorAsync(CHARACTERISTIC_NOTIFICATION_TYPE);
 
             }
             catch
