@@ -455,7 +455,7 @@ namespace 血氧濃度計藍牙連線程式_2
         {
 
             GattCommunicationStatus status = GattCommunicationStatus.Unreachable;
-            int cnt = 0;
+            bool pingFailed = false;
             try
             {
                 
@@ -467,10 +467,10 @@ namespace 血氧濃度計藍牙連線程式_2
             }
             catch
             {
-                cnt = 1;
+                pingFailed = true;
             }
 
-            if (cnt == 1 && dispatcherTimer != null)
+            if (pingFailed && dispatcherTimer != null)
             {
                 ShowButtonGray();
                 ResetButton.IsEnabled = true;
@@ -1689,14 +1689,14 @@ namespace 血氧濃度計藍牙連線程式_2
                 // process, whatever the real cause.
                 if (saveFailed)
                 {
-                    MessageDialog cannotSave2 = new MessageDialog("程式無法存取檔案，因為檔案正由另一個程序使用。" + "\n" + "檔案名稱: " + file.Name, "檔案無法存取");
-                    cannotSave2.Commands.Add(new UICommand("確認", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
-                    cannotSave2.Commands.Add(new UICommand("重置", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
+                    MessageDialog cannotSave = new MessageDialog("程式無法存取檔案，因為檔案正由另一個程序使用。" + "\n" + "檔案名稱: " + file.Name, "檔案無法存取");
+                    cannotSave.Commands.Add(new UICommand("確認", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
+                    cannotSave.Commands.Add(new UICommand("重置", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
 
-                    cannotSave2.DefaultCommandIndex = 0;
-                    cannotSave2.CancelCommandIndex = 1;
+                    cannotSave.DefaultCommandIndex = 0;
+                    cannotSave.CancelCommandIndex = 1;
 
-                    await cannotSave2.ShowAsync();
+                    await cannotSave.ShowAsync();
                 }
                 else
                 {
@@ -1705,8 +1705,8 @@ namespace 血氧濃度計藍牙連線程式_2
                     // the next session needs a new file.
                     Set_Default();
 
-                    MessageDialog cannotSave2 = new MessageDialog("檔案儲存成功。", "完成");
-                    await cannotSave2.ShowAsync();
+                    MessageDialog saveCompleted = new MessageDialog("檔案儲存成功。", "完成");
+                    await saveCompleted.ShowAsync();
                 }
             }
         }
@@ -1782,16 +1782,16 @@ namespace 血氧濃度計藍牙連線程式_2
                     // Clearing isSaved on failure allows a later record-1 frame or the Save button
                     // in the reset dialog to try again.
                     isSaved = false;
-                    MessageDialog cannotSave1 = new MessageDialog("程式無法存取檔案，因為檔案正由另一個程序使用。" + "\n" +
+                    MessageDialog cannotSave = new MessageDialog("程式無法存取檔案，因為檔案正由另一個程序使用。" + "\n" +
                                                                  "檔案名稱: " + file.Name,
                                                                  "檔案無法存取");
-                    cannotSave1.Commands.Add(new UICommand("確認", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
-                    cannotSave1.Commands.Add(new UICommand("重置", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
+                    cannotSave.Commands.Add(new UICommand("確認", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
+                    cannotSave.Commands.Add(new UICommand("重置", new UICommandInvokedHandler(this.Cannot_Access_CommandInvokedHandler)));
 
-                    cannotSave1.DefaultCommandIndex = 0;
-                    cannotSave1.CancelCommandIndex = 1;
+                    cannotSave.DefaultCommandIndex = 0;
+                    cannotSave.CancelCommandIndex = 1;
 
-                    await cannotSave1.ShowAsync();
+                    await cannotSave.ShowAsync();
                 }
                 
 
@@ -1800,8 +1800,8 @@ namespace 血氧濃度計藍牙連線程式_2
                     Log_List("檔案儲存成功");
                     Set_Default();
 
-                    MessageDialog cannotSave2 = new MessageDialog("記憶體資料匯出完成。", "完成");
-                    await cannotSave2.ShowAsync();
+                    MessageDialog saveCompleted = new MessageDialog("記憶體資料匯出完成。", "完成");
+                    await saveCompleted.ShowAsync();
                 }
             }
         }
