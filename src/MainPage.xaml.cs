@@ -557,7 +557,6 @@ namespace 血氧濃度計藍牙連線程式_2
                 bool check = false;
                 string[] rotate = null;
                 string[] str = null;
-                hexString = string.Empty;
                 // BitConverter.ToString joins bytes with '-', for example {0xFC, 0x17} becomes
                 // "FC-17", which is why the split on '-' yields one hex pair per byte.
                 hexString = BitConverter.ToString(bytes);
@@ -1002,7 +1001,6 @@ namespace 血氧濃度計藍牙連線程式_2
                 bool check = false;
                 string[] rotate = null;
                 string[] str = null;
-                hexString = string.Empty;
                 hexString = BitConverter.ToString(bytes);
                 str = hexString.Split('-');
                 if (str[0] == "FD" && str[15] == "FE")
